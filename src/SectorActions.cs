@@ -1413,7 +1413,7 @@ namespace Alranix.SpawnBrowser
             {
                 case SemiFunc.Rarity.Common: return "green";
                 case SemiFunc.Rarity.Rare: return "blue";
-                case SemiFunc.Rarity.Epic: return "purple";
+                case SemiFunc.Rarity.UltraRare: return "purple";
                 case SemiFunc.Rarity.Legendary: return "gold";
                 default: return "unknown";
             }

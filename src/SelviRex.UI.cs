@@ -789,11 +789,11 @@ namespace Alranix.SpawnBrowser
             GUILayout.EndHorizontal();
             GUILayout.Space(10f);
             GUILayout.BeginHorizontal();
-            // Green, blue, purple and gold map to the Common, Rare, Ultra and Legendary rarities,
+            // Green, blue, purple and gold map to the Common, Rare, UltraRare and Legendary rarities,
             // in that order.
             DrawActionButton("Green Token", delegate { _actions.AddLobbyTaxToken(SemiFunc.Rarity.Common, _state.TaxTokenAmountText); });
             DrawActionButton("Blue Token", delegate { _actions.AddLobbyTaxToken(SemiFunc.Rarity.Rare, _state.TaxTokenAmountText); });
-            DrawActionButton("Purple Token", delegate { _actions.AddLobbyTaxToken(SemiFunc.Rarity.Ultra, _state.TaxTokenAmountText); });
+            DrawActionButton("Purple Token", delegate { _actions.AddLobbyTaxToken(SemiFunc.Rarity.UltraRare, _state.TaxTokenAmountText); });
             DrawActionButton("Gold Token", delegate { _actions.AddLobbyTaxToken(SemiFunc.Rarity.Legendary, _state.TaxTokenAmountText); });
             GUILayout.EndHorizontal();
             GUILayout.EndVertical();
