@@ -154,6 +154,7 @@ namespace Alranix.SpawnBrowser
                 // Drawn outside the window, so the message stays at the bottom-left of the screen
                 // wherever the window has been dragged.
                 DrawFlashMessage();
+                DrawSectorCursor();
             }
             catch (Exception ex)
             {
