@@ -189,9 +189,7 @@ namespace Alranix.SpawnBrowser
             _cameraLocalPosition = camera.transform.localPosition;
             _cameraLocalRotation = camera.transform.localRotation;
             camera.transform.SetParent(null, true);
-            Vector3 euler = camera.transform.eulerAngles;
-            _freecamYaw = euler.y;
-            _freecamPitch = euler.x > 180f ? euler.x - 360f : euler.x;
+            ReadFreecamAngles();
             _state.PushToast("Freecam enabled. Hide the window to fly: WASD, Q/E, Shift, mouse.");
         }
 
@@ -213,9 +211,7 @@ namespace Alranix.SpawnBrowser
             camera.transform.LookAt(target.transform.position);
             if (_freecamActive && camera == _freecamCamera)
             {
-                Vector3 euler = camera.transform.eulerAngles;
-                _freecamYaw = euler.y;
-                _freecamPitch = euler.x > 180f ? euler.x - 360f : euler.x;
+                ReadFreecamAngles();
             }
             _state.PushToast("Focused " + info.Name + ".");
         }
@@ -630,6 +626,16 @@ namespace Alranix.SpawnBrowser
             _freecamActive = false;
             _freecamCamera = null;
             _cameraParent = null;
+        }
+
+        /// <summary>
+        /// Takes yaw and pitch from the camera's current aim, so flying carries on from there.
+        /// </summary>
+        private void ReadFreecamAngles()
+        {
+            Vector3 euler = _freecamCamera.transform.eulerAngles;
+            _freecamYaw = euler.y;
+            _freecamPitch = euler.x > 180f ? euler.x - 360f : euler.x;
         }
 
         private void HoldCopyInFront()
