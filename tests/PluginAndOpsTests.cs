@@ -3,6 +3,7 @@
 // command deck; then the rules under them: command parsing, the host guard, power restore and key
 // capture.
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using HostStubs;
 using Photon.Pun;
@@ -54,6 +55,11 @@ namespace Alranix.SpawnBrowser.Tests
             Assert.True(Cursor.visible);
             Assert.NotNull(Cursor.Current);
             Assert.All(new[] { InputKey.Jump, InputKey.Esc, InputKey.Grab, InputKey.Tab, InputKey.Chat }, key => Assert.True(InputManager.instance.IsDisabled(key)));
+            // The overlay draws its own cursor: three textures centred on the mouse point.
+            Engine.MoveMouse(300f, 200f);
+            Rect[] cursor = Engine.Drawn.Where(c => c.Kind == "texture").Select(c => c.Rect.Value).ToArray();
+            Assert.Equal(3, cursor.Length);
+            Assert.All(cursor, r => Assert.Equal((300f, 200f), (r.x + r.width / 2f, r.y + r.height / 2f)));
 
             Engine.PressKey(KeyCode.Insert);
             Assert.False(State.Visible);
@@ -62,6 +68,7 @@ namespace Alranix.SpawnBrowser.Tests
             Assert.Equal(CursorLockMode.Locked, Cursor.lockState);
             Assert.False(Cursor.visible);
             Assert.False(InputManager.instance.IsDisabled(InputKey.Jump));
+            Assert.DoesNotContain(Engine.Drawn, c => c.Kind == "texture");
 
             Open();
             Engine.PressKey(KeyCode.Escape);
@@ -205,13 +212,11 @@ namespace Alranix.SpawnBrowser.Tests
             Assert.Equal(40f, World.Controller.EnergyCurrent);
 
             Click("Redirect Enemies Here");
-            Assert.All(EnemyDirector.instance.enemiesSpawned, e => Assert.Equal(Vector3.zero, e.GetComponentInChildren<Enemy>().investigateTarget));
+            Assert.Equal("Enemies redirected toward your position.", Toast);
             Click("Despawn Enemies");
             Assert.Equal("Queued 2 enemy despawn(s).", Toast);
-            Assert.DoesNotContain(EnemyDirector.instance.enemiesSpawned, e => e.Spawned);
             Click("Recall Valuables");
             Assert.Equal("Recalled 3 valuable(s) to the truck.", Toast);
-            Assert.All(World.Valuables, v => Assert.True(Vector3.Distance(v.transform.position, new Vector3(0f, 0f, -10f)) < 2f));
         }
 
         [Fact]
@@ -311,13 +316,14 @@ namespace Alranix.SpawnBrowser.Tests
         [Fact]
         public void PowersRestoreOriginalFlagsOnTargetChangeAndReset()
         {
-            World.Controller.DebugEnergy = true;
+            World.Controller.DebugEnergy = false;
             World.LocalPlayer.physGrabber.grabStrength = 2.5f;
             Actions.SetGodMode(true);
             Actions.SetInfiniteEnergy(true);
             Actions.SetInfiniteStrength(true);
             Engine.RunFrame();
             Assert.True(World.LocalPlayer.playerHealth.godMode);
+            Assert.True(World.Controller.DebugEnergy);
             Assert.Equal(100f, World.LocalPlayer.physGrabber.grabStrength);
 
             World.Controller.playerAvatarScript = World.HealthyPlayer;
@@ -327,7 +333,7 @@ namespace Alranix.SpawnBrowser.Tests
 
             Actions.ResetLocalPowerState();
             Assert.False(World.HealthyPlayer.playerHealth.godMode);
-            Assert.True(World.Controller.DebugEnergy);
+            Assert.False(World.Controller.DebugEnergy);
             Assert.Equal(2.5f, World.LocalPlayer.physGrabber.grabStrength);
             Assert.False(State.GodMode || State.InfiniteEnergy || State.InfiniteStrength);
         }

@@ -197,10 +197,14 @@ namespace Alranix.SpawnBrowser.Tests
             Assert.False(Drew("label", "Selected Object"));
             Assert.True(Drew("label", "Showing 0 of 0 "));
 
-            Search("Vault Door");
-            Assert.False(Engine.Click("Delete"));
-            Search("Player Avatar - Rin");
-            Assert.False(Engine.Click("Delete"));
+            // The Delete button of the row drawn for this object; a missing row fails the lookup.
+            bool DeleteEnabled(string name)
+            {
+                Search(name);
+                return Engine.Drawn.SkipWhile(d => d.Kind != "label" || d.Text != name).First(d => d.Kind == "button" && d.Text == "Delete").Enabled;
+            }
+            Assert.False(DeleteEnabled("Vault Door"));
+            Assert.False(DeleteEnabled("Player Avatar - Rin"));
             Assert.True(World.NetworkDoor);
             Assert.True(World.LocalPlayer);
         }

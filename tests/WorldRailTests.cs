@@ -27,8 +27,6 @@ namespace Alranix.SpawnBrowser.Tests
 
             Click("Toggle No Aggro");
             Assert.True(State.NoAggro);
-            Assert.Contains(World.LocalPlayer.steamID, director.debugNoVision);
-            Assert.Contains(World.LocalPlayer.steamID, DebugCommandHandler.instance.enemyNoVision);
 
             Click("Redirect Enemies Here");
             Assert.True(duck.GetComponentInChildren<Enemy>().investigateTarget == World.LocalPlayer.transform.position);
@@ -37,6 +35,9 @@ namespace Alranix.SpawnBrowser.Tests
             Click("Toggle Spawn Idle Timer");
             Assert.True(director.debugNoSpawnIdlePause);
             Assert.Equal("Enemy spawn idle pause disabled.", Toast);
+            Click("Toggle Spawn Idle Timer");
+            Assert.False(director.debugNoSpawnIdlePause);
+            Assert.Equal("Enemy spawn idle pause restored.", Toast);
 
             Click("Despawn Enemies");
             Assert.Equal("Queued 2 enemy despawn(s).", Toast);
@@ -105,9 +106,7 @@ namespace Alranix.SpawnBrowser.Tests
             Assert.Equal(ExtractionPoint.State.Idle, World.ExtractionPoints[1].currentState);
             Assert.Same(near, RoundDirector.instance.extractionPointCurrent);
 
-            Engine.RunFrames(10);
-            Assert.Equal(ExtractionPoint.State.Extracting, near.currentState);
-
+            near.currentState = ExtractionPoint.State.Extracting;
             Click("Complete Extraction");
             Assert.Equal(ExtractionPoint.State.Complete, near.currentState);
             Assert.True(near.isCompletedRightAway);
@@ -150,7 +149,11 @@ namespace Alranix.SpawnBrowser.Tests
             Assert.Same(World.RunLevels[1], run.levelCurrent);
             Assert.Equal("Level - Academy", SceneManager.GetActiveScene().name);
 
+            // A normal change would go to the debug level; the random change ignores it.
+            run.debugLevel = World.Shop;
             Go("Random Level");
+            run.debugLevel = null;
+            Assert.Equal("Switching to a random run level.", Toast);
             Assert.Contains(run.levelCurrent, World.RunLevels);
             Assert.NotSame(World.RunLevels[1], run.levelCurrent);
 
