@@ -19,20 +19,18 @@ namespace HostStubs
     /// </summary>
     public sealed class DrawnControl
     {
-        internal DrawnControl(string kind, string text, bool enabled, Rect? rect, string controlName)
+        internal DrawnControl(string kind, string text, bool enabled, Rect? rect)
         {
             Kind = kind;
             Text = text;
             Enabled = enabled;
             Rect = rect;
-            ControlName = controlName;
         }
 
         public string Kind { get; }
         public string Text { get; }
         public bool Enabled { get; }
         public Rect? Rect { get; }
-        public string ControlName { get; }
 
         public override string ToString()
         {
@@ -51,8 +49,6 @@ namespace HostStubs
         /// </summary>
         public static IReadOnlyList<DrawnControl> Drawn => LastDrawn;
 
-        public static float FrameStep => UnityEngine.Time.Step;
-
         /// <summary>
         /// Raised at the end of every frame, after the GUI pass; Reset drops its handlers.
         /// </summary>
@@ -68,7 +64,6 @@ namespace HostStubs
 
         public static void RunFrame()
         {
-            UnityEngine.Time.Frames++;
             UnityEngine.Time.Now += UnityEngine.Time.Step;
             Input.MouseDelta = new Vector2(Input.MousePosition.x - _lastMouse.x, Input.MousePosition.y - _lastMouse.y);
             _lastMouse = Input.MousePosition;
@@ -92,8 +87,7 @@ namespace HostStubs
             Event.current = new Event
             {
                 type = Input.Down.Count > 0 ? EventType.KeyDown : Input.MouseDown.Count > 0 ? EventType.MouseDown : EventType.Repaint,
-                keyCode = Input.Down.FirstOrDefault(),
-                mousePosition = new Vector2(Input.MousePosition.x, Screen.Height - Input.MousePosition.y)
+                keyCode = Input.Down.FirstOrDefault()
             };
             foreach (MonoBehaviour behaviour in behaviours)
             {
@@ -190,14 +184,6 @@ namespace HostStubs
             return GuiRecorder.TypeResult == true;
         }
 
-        public static void SetScreen(int width, int height)
-        {
-            Screen.Width = width;
-            Screen.Height = height;
-        }
-
-        public static void SetFocused(bool focused) => Application.Focused = focused;
-
         /// <summary>
         /// Drops every object, asset, input, clock and GUI setting, and every stand-in's static
         /// state: singleton fields are cleared, and each stand-in type with a static ResetStatics
@@ -214,12 +200,10 @@ namespace HostStubs
             Input.Down.Clear();
             Input.Held.Clear();
             Input.MouseDown.Clear();
-            Input.MouseHeld.Clear();
             Input.MousePosition = Vector3.zero;
             Input.MouseDelta = Vector2.zero;
             _lastMouse = Vector3.zero;
             UnityEngine.Time.Now = 0f;
-            UnityEngine.Time.Frames = 0;
             Screen.Width = 1920;
             Screen.Height = 1080;
             Application.Focused = true;

@@ -11,13 +11,10 @@ namespace UnityEngine
 {
     public enum EventType
     {
-        MouseDown = 0,
-        MouseUp = 1,
-        KeyDown = 4,
-        KeyUp = 5,
-        Repaint = 7,
-        Layout = 8,
-        Used = 12
+        MouseDown,
+        KeyDown,
+        Repaint,
+        Used
     }
 
     public class Event
@@ -26,37 +23,24 @@ namespace UnityEngine
 
         public EventType type { get; set; }
         public KeyCode keyCode { get; set; }
-        public Vector2 mousePosition { get; set; }
 
         public void Use() => type = EventType.Used;
     }
 
     public enum FontStyle
     {
-        Normal,
-        Bold,
-        Italic,
-        BoldAndItalic
+        Bold
     }
 
     public enum TextAnchor
     {
-        UpperLeft,
-        UpperCenter,
-        UpperRight,
         MiddleLeft,
-        MiddleCenter,
-        MiddleRight,
-        LowerLeft,
-        LowerCenter,
-        LowerRight
+        MiddleCenter
     }
 
     public enum ScaleMode
     {
-        StretchToFill,
-        ScaleAndCrop,
-        ScaleToFit
+        StretchToFill
     }
 
     public class GUIStyleState
@@ -119,11 +103,6 @@ namespace UnityEngine
         {
         }
 
-        public GUIContent(string text)
-        {
-            this.text = text;
-        }
-
         public static GUIContent none { get; } = new GUIContent();
 
         public string text { get; set; } = string.Empty;
@@ -131,14 +110,9 @@ namespace UnityEngine
 
     public sealed class GUILayoutOption
     {
-        internal GUILayoutOption(string kind, float value)
+        internal GUILayoutOption()
         {
-            Kind = kind;
-            Value = value;
         }
-
-        internal string Kind { get; }
-        internal float Value { get; }
     }
 
     public static class GUI
@@ -154,9 +128,7 @@ namespace UnityEngine
         public static Rect Window(int id, Rect clientRect, WindowFunction func, GUIContent content, GUIStyle style)
         {
             GuiRecorder.Record("window", content?.text ?? string.Empty, clientRect);
-            GuiRecorder.WindowRect = clientRect;
             func(id);
-            GuiRecorder.WindowRect = null;
             return clientRect;
         }
 
@@ -168,38 +140,52 @@ namespace UnityEngine
 
         public static void Label(Rect position, string text) => GuiRecorder.Label(text, position);
 
-        public static void Label(Rect position, string text, GUIStyle style) => GuiRecorder.Label(text, position);
-
         public static void Box(Rect position, string text) => GuiRecorder.Record("box", text, position);
 
         public static void Box(Rect position, string text, GUIStyle style) => GuiRecorder.Record("box", text, position);
-
-        public static bool Button(Rect position, string text) => GuiRecorder.Button(text, position);
 
         public static void DrawTexture(Rect position, Texture image, ScaleMode scaleMode, bool alphaBlend) => GuiRecorder.Record("texture", image?.name ?? string.Empty, position);
     }
 
     public static class GUILayout
     {
-        public static GUILayoutOption Width(float width) => new GUILayoutOption("width", width);
-        public static GUILayoutOption Height(float height) => new GUILayoutOption("height", height);
-        public static GUILayoutOption MinWidth(float width) => new GUILayoutOption("minWidth", width);
-        public static GUILayoutOption ExpandWidth(bool expand) => new GUILayoutOption("expandWidth", expand ? 1f : 0f);
+        public static GUILayoutOption Width(float width) => new GUILayoutOption();
+        public static GUILayoutOption Height(float height) => new GUILayoutOption();
+        public static GUILayoutOption MinWidth(float width) => new GUILayoutOption();
+        public static GUILayoutOption ExpandWidth(bool expand) => new GUILayoutOption();
 
-        public static void BeginVertical(params GUILayoutOption[] options) => GuiRecorder.Group(1);
-        public static void BeginVertical(GUIStyle style, params GUILayoutOption[] options) => GuiRecorder.Group(1);
-        public static void EndVertical() => GuiRecorder.Group(-1);
-        public static void BeginHorizontal(params GUILayoutOption[] options) => GuiRecorder.Group(1);
-        public static void BeginHorizontal(GUIStyle style, params GUILayoutOption[] options) => GuiRecorder.Group(1);
-        public static void EndHorizontal() => GuiRecorder.Group(-1);
+        public static void BeginVertical(params GUILayoutOption[] options)
+        {
+        }
+
+        public static void BeginVertical(GUIStyle style, params GUILayoutOption[] options)
+        {
+        }
+
+        public static void EndVertical()
+        {
+        }
+
+        public static void BeginHorizontal(params GUILayoutOption[] options)
+        {
+        }
+
+        public static void BeginHorizontal(GUIStyle style, params GUILayoutOption[] options)
+        {
+        }
+
+        public static void EndHorizontal()
+        {
+        }
 
         public static Vector2 BeginScrollView(Vector2 scrollPosition, GUIStyle horizontalScrollbar, GUIStyle verticalScrollbar)
         {
-            GuiRecorder.Group(1);
             return scrollPosition;
         }
 
-        public static void EndScrollView() => GuiRecorder.Group(-1);
+        public static void EndScrollView()
+        {
+        }
 
         public static void Space(float pixels)
         {
@@ -209,7 +195,6 @@ namespace UnityEngine
         {
         }
 
-        public static void Label(string text, params GUILayoutOption[] options) => GuiRecorder.Label(text, null);
         public static void Label(string text, GUIStyle style, params GUILayoutOption[] options) => GuiRecorder.Label(text, null);
         public static bool Button(string text, GUIStyle style, params GUILayoutOption[] options) => GuiRecorder.Button(text, null);
         public static string TextField(string text, GUIStyle style, params GUILayoutOption[] options) => GuiRecorder.TextField(text);
@@ -256,15 +241,7 @@ namespace UnityEngine
             name = shader?.name ?? string.Empty;
         }
 
-        public Material(Material source)
-        {
-            shader = source.shader;
-            color = source.color;
-            name = source.name;
-        }
-
         public Shader shader { get; set; }
-        public Color color { get; set; } = Color.white;
 
         public bool SetPass(int pass) => shader != null;
     }
@@ -280,10 +257,14 @@ namespace UnityEngine
 
         private static readonly List<Vector3> Vertices = new List<Vector3>();
         private static int _mode;
-        private static int _depth;
 
-        public static void PushMatrix() => _depth++;
-        public static void PopMatrix() => _depth--;
+        public static void PushMatrix()
+        {
+        }
+
+        public static void PopMatrix()
+        {
+        }
 
         public static void LoadPixelMatrix()
         {
@@ -300,8 +281,6 @@ namespace UnityEngine
         }
 
         public static void Vertex3(float x, float y, float z) => Vertices.Add(new Vector3(x, y, z));
-
-        public static void Vertex(Vector3 v) => Vertices.Add(v);
 
         public static void End()
         {
@@ -327,7 +306,6 @@ namespace UnityEngine
     {
         internal static readonly List<DrawnControl> Drawn = new List<DrawnControl>();
         internal static string NextControlName;
-        internal static Rect? WindowRect;
 
         internal static string ClickText;
         internal static int ClickIndex;
@@ -347,13 +325,9 @@ namespace UnityEngine
             _typeArmed = false;
         }
 
-        internal static void Group(int change)
-        {
-        }
-
         internal static DrawnControl Record(string kind, string text, Rect? rect)
         {
-            DrawnControl control = new DrawnControl(kind, text ?? string.Empty, GUI.enabled, rect, NextControlName);
+            DrawnControl control = new DrawnControl(kind, text ?? string.Empty, GUI.enabled, rect);
             NextControlName = null;
             Drawn.Add(control);
             return control;

@@ -7,82 +7,82 @@ namespace UnityEngine
 {
     public enum KeyCode
     {
-        None = 0,
-        Backspace = 8,
-        Tab = 9,
-        Return = 13,
-        Escape = 27,
-        Space = 32,
-        Alpha0 = 48,
-        Alpha1 = 49,
-        Alpha2 = 50,
-        Alpha3 = 51,
-        Alpha4 = 52,
-        Alpha5 = 53,
-        Alpha6 = 54,
-        Alpha7 = 55,
-        Alpha8 = 56,
-        Alpha9 = 57,
-        BackQuote = 96,
-        A = 97,
-        B = 98,
-        C = 99,
-        D = 100,
-        E = 101,
-        F = 102,
-        G = 103,
-        H = 104,
-        I = 105,
-        J = 106,
-        K = 107,
-        L = 108,
-        M = 109,
-        N = 110,
-        O = 111,
-        P = 112,
-        Q = 113,
-        R = 114,
-        S = 115,
-        T = 116,
-        U = 117,
-        V = 118,
-        W = 119,
-        X = 120,
-        Y = 121,
-        Z = 122,
-        Delete = 127,
-        UpArrow = 273,
-        DownArrow = 274,
-        RightArrow = 275,
-        LeftArrow = 276,
-        Insert = 277,
-        Home = 278,
-        End = 279,
-        PageUp = 280,
-        PageDown = 281,
-        F1 = 282,
-        F2 = 283,
-        F3 = 284,
-        F4 = 285,
-        F5 = 286,
-        F6 = 287,
-        F7 = 288,
-        F8 = 289,
-        F9 = 290,
-        F10 = 291,
-        F11 = 292,
-        F12 = 293,
-        RightShift = 303,
-        LeftShift = 304,
-        RightControl = 305,
-        LeftControl = 306,
-        RightAlt = 307,
-        LeftAlt = 308,
-        RightCommand = 309,
-        LeftCommand = 310,
-        Mouse0 = 323,
-        Mouse1 = 324,
-        Mouse2 = 325
+        None,
+        Backspace,
+        Tab,
+        Return,
+        Escape,
+        Space,
+        Alpha0,
+        Alpha1,
+        Alpha2,
+        Alpha3,
+        Alpha4,
+        Alpha5,
+        Alpha6,
+        Alpha7,
+        Alpha8,
+        Alpha9,
+        BackQuote,
+        A,
+        B,
+        C,
+        D,
+        E,
+        F,
+        G,
+        H,
+        I,
+        J,
+        K,
+        L,
+        M,
+        N,
+        O,
+        P,
+        Q,
+        R,
+        S,
+        T,
+        U,
+        V,
+        W,
+        X,
+        Y,
+        Z,
+        Delete,
+        UpArrow,
+        DownArrow,
+        RightArrow,
+        LeftArrow,
+        Insert,
+        Home,
+        End,
+        PageUp,
+        PageDown,
+        F1,
+        F2,
+        F3,
+        F4,
+        F5,
+        F6,
+        F7,
+        F8,
+        F9,
+        F10,
+        F11,
+        F12,
+        RightShift,
+        LeftShift,
+        RightControl,
+        LeftControl,
+        RightAlt,
+        LeftAlt,
+        RightCommand,
+        LeftCommand,
+        Mouse0,
+        Mouse1,
+        Mouse2
     }
 
     public static class Input
@@ -90,14 +90,12 @@ namespace UnityEngine
         internal static readonly HashSet<KeyCode> Down = new HashSet<KeyCode>();
         internal static readonly HashSet<KeyCode> Held = new HashSet<KeyCode>();
         internal static readonly HashSet<int> MouseDown = new HashSet<int>();
-        internal static readonly HashSet<int> MouseHeld = new HashSet<int>();
         internal static Vector3 MousePosition;
         internal static Vector2 MouseDelta;
 
         public static bool GetKeyDown(KeyCode key) => Down.Contains(key);
         public static bool GetKey(KeyCode key) => Held.Contains(key) || Down.Contains(key);
         public static bool GetMouseButtonDown(int button) => MouseDown.Contains(button);
-        public static bool GetMouseButton(int button) => MouseHeld.Contains(button) || MouseDown.Contains(button);
 
         /// <summary>
         /// Bottom-left origin, in pixels.
@@ -126,13 +124,11 @@ namespace UnityEngine
     {
         internal static float Now;
         internal static float Step = 0.1f;
-        internal static int Frames;
 
         public static float time => Now;
         public static float unscaledTime => Now;
         public static float deltaTime => Step;
         public static float unscaledDeltaTime => Step;
-        public static int frameCount => Frames;
     }
 
     public static class Screen
@@ -154,14 +150,12 @@ namespace UnityEngine
     public enum CursorLockMode
     {
         None,
-        Locked,
-        Confined
+        Locked
     }
 
     public enum CursorMode
     {
-        Auto,
-        ForceSoftware
+        Auto
     }
 
     public static class Cursor
@@ -186,14 +180,12 @@ namespace UnityEngine
 
     public enum TextureFormat
     {
-        RGBA32 = 4
+        RGBA32
     }
 
     public enum FilterMode
     {
-        Point,
-        Bilinear,
-        Trilinear
+        Point
     }
 
     public class Texture : Object
@@ -215,8 +207,6 @@ namespace UnityEngine
         }
 
         public void SetPixel(int x, int y, Color color) => _pixels[y * width + x] = color;
-
-        public Color GetPixel(int x, int y) => _pixels[y * width + x];
 
         /// <summary>
         /// Uploads to the graphics card in the engine; nothing is drawn here, so it has no effect.

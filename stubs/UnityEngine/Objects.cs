@@ -9,18 +9,9 @@ using System.Reflection;
 
 namespace UnityEngine
 {
-    [Flags]
     public enum HideFlags
     {
-        None = 0,
-        HideInHierarchy = 1,
-        HideInInspector = 2,
-        DontSaveInEditor = 4,
-        NotEditable = 8,
-        DontSaveInBuild = 16,
-        DontUnloadUnusedAsset = 32,
-        DontSave = 52,
-        HideAndDontSave = 61
+        HideAndDontSave
     }
 
     public enum FindObjectsSortMode
@@ -42,7 +33,7 @@ namespace UnityEngine
             Register();
         }
 
-        public string name { get; set; } = string.Empty;
+        public virtual string name { get; set; } = string.Empty;
         public HideFlags hideFlags { get; set; }
 
         internal void Register()
@@ -77,7 +68,6 @@ namespace UnityEngine
 
         public override bool Equals(object other) => other is Object o ? this == o : other == null && Destroyed;
         public override int GetHashCode() => _instanceId;
-        public override string ToString() => name;
 
         /// <summary>
         /// Destroys at once: a GameObject takes its components and children with it.
@@ -94,7 +84,7 @@ namespace UnityEngine
                     gameObject.DestroyHierarchy();
                     break;
                 case Transform:
-                    throw new InvalidOperationException("Destroying the transform component is not allowed.");
+                    throw new InvalidOperationException("A Transform goes only with its GameObject.");
                 case Component component:
                     component.gameObject.RemoveComponent(component);
                     break;
@@ -103,8 +93,6 @@ namespace UnityEngine
                     break;
             }
         }
-
-        public static void DestroyImmediate(Object obj) => Destroy(obj);
 
         internal void MarkDestroyed()
         {
@@ -133,14 +121,9 @@ namespace UnityEngine
         {
             if (!original)
             {
-                throw new ArgumentException("The Object you want to instantiate is null.");
+                throw new ArgumentException("Nothing to copy.");
             }
             return original.Clone(null, position, rotation);
-        }
-
-        public static GameObject Instantiate(GameObject original, Transform parent)
-        {
-            return original.Clone(parent);
         }
 
         /// <summary>
@@ -160,18 +143,12 @@ namespace UnityEngine
             }
             return found.ToArray();
         }
-
-        public static T FindFirstObjectByType<T>() where T : Object => FindObjectsByType<T>(FindObjectsSortMode.None).FirstOrDefault();
     }
 
     public sealed class GameObject : Object
     {
         private readonly List<Component> _components = new List<Component>();
         private bool _activeSelf = true;
-
-        public GameObject() : this("New Game Object")
-        {
-        }
 
         public GameObject(string name)
         {
@@ -181,17 +158,7 @@ namespace UnityEngine
             _components.Add(transform);
         }
 
-        public GameObject(string name, params Type[] components) : this(name)
-        {
-            foreach (Type type in components)
-            {
-                AddComponent(type);
-            }
-        }
-
         public Transform transform { get; }
-        public GameObject gameObject => this;
-        public bool activeSelf => _activeSelf;
 
         /// <summary>
         /// A prefab asset (registered with Resources) is never active in a scene.
@@ -221,7 +188,6 @@ namespace UnityEngine
         public Component AddComponent(Type type)
         {
             Component component = (Component)Activator.CreateInstance(type, true);
-            component.name = name;
             component.Attach(this);
             _components.Add(component);
             if (component is MonoBehaviour behaviour && !IsAsset)
@@ -401,6 +367,15 @@ namespace UnityEngine
         public GameObject gameObject => _gameObject;
         public Transform transform => _gameObject?.transform;
 
+        /// <summary>
+        /// The name of the GameObject the component is on, read and written through.
+        /// </summary>
+        public override string name
+        {
+            get => _gameObject.name;
+            set => _gameObject.name = value;
+        }
+
         internal void Attach(GameObject owner)
         {
             _gameObject = owner;
@@ -413,7 +388,6 @@ namespace UnityEngine
         internal Component CloneDetached()
         {
             Component copy = (Component)Activator.CreateInstance(GetType(), true);
-            copy.name = name;
             for (Type type = GetType(); type != typeof(Component); type = type.BaseType)
             {
                 foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
@@ -430,9 +404,7 @@ namespace UnityEngine
         }
 
         public T GetComponent<T>() => _gameObject.GetComponent<T>();
-        public T[] GetComponents<T>() => _gameObject.GetComponents<T>();
         public T GetComponentInChildren<T>(bool includeInactive = false) => _gameObject.GetComponentInChildren<T>(includeInactive);
-        public T[] GetComponentsInChildren<T>(bool includeInactive = false) => _gameObject.GetComponentsInChildren<T>(includeInactive);
         public T GetComponentInParent<T>()
         {
             for (Transform current = transform; current != null; current = current.parent)
@@ -541,7 +513,6 @@ namespace UnityEngine
             set => SetParent(value);
         }
 
-        public Transform root => _parent == null ? this : _parent.root;
         public int childCount => _children.Count;
         public Transform GetChild(int index) => _children[index];
 
@@ -567,7 +538,6 @@ namespace UnityEngine
 
         public Vector3 forward => rotation * Vector3.forward;
         public Vector3 right => rotation * Vector3.right;
-        public Vector3 up => rotation * Vector3.up;
 
         public Vector3 TransformPoint(Vector3 point) => position + rotation * Vector3.Scale(lossyScale, point);
 
@@ -604,11 +574,6 @@ namespace UnityEngine
         {
             rotation = Quaternion.LookRotation(worldPosition - position);
         }
-
-        public void Translate(Vector3 translation)
-        {
-            position += rotation * translation;
-        }
     }
 
     /// <summary>
@@ -635,8 +600,6 @@ namespace UnityEngine
 
         public static T Load<T>(string path) where T : Object => Registry.TryGetValue(path, out Object asset) && asset is T typed && typed ? typed : null;
 
-        public static Object Load(string path) => Load<Object>(path);
-
         /// <summary>
         /// Every live object of the type, loaded assets and inactive objects included.
         /// </summary>
@@ -645,7 +608,6 @@ namespace UnityEngine
 
     public static class Debug
     {
-        public static void Log(object message) => Console.WriteLine(message);
         public static void LogWarning(object message) => Console.WriteLine("Warning: " + message);
         public static void LogError(object message) => Console.WriteLine("Error: " + message);
         public static void LogException(Exception exception) => Console.WriteLine("Exception: " + exception);

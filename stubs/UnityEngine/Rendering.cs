@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine's camera, mesh, renderer and collider components. Nothing is
 // drawn: the camera projects world points onto the screen with a real perspective projection,
-// and renderers and colliders report world-space bounds from their mesh or box and transform.
+// and renderers report world-space bounds from their mesh and transform.
 using System.Linq;
 
 namespace UnityEngine
@@ -39,7 +39,6 @@ namespace UnityEngine
 
     public class Renderer : Component
     {
-        public bool enabled { get; set; } = true;
         public Material sharedMaterial { get; set; }
 
         /// <summary>
@@ -54,15 +53,11 @@ namespace UnityEngine
 
     public class Collider : Component
     {
-        public bool enabled { get; set; } = true;
     }
 
     public class BoxCollider : Collider
     {
-        public Vector3 center { get; set; }
         public Vector3 size { get; set; } = Vector3.one;
-
-        public Bounds bounds => WorldBounds.Of(transform, new Bounds(center, size));
     }
 
     internal static class WorldBounds

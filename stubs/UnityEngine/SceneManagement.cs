@@ -1,13 +1,11 @@
 // Stand-in for UnityEngine.SceneManagement and UnityEngine.Events: one active scene at a time, a
 // scene load that makes a new scene active and raises activeSceneChanged, and the UnityAction
-// delegates. Every live root GameObject counts as part of the active scene.
+// delegate. Every live root GameObject counts as part of the active scene.
 using System.Linq;
 using UnityEngine.Events;
 
 namespace UnityEngine.Events
 {
-    public delegate void UnityAction();
-
     public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
 }
 
@@ -26,9 +24,6 @@ namespace UnityEngine.SceneManagement
         public static explicit operator int(SceneHandle handle) => handle._value;
         public static bool operator ==(SceneHandle a, SceneHandle b) => a._value == b._value;
         public static bool operator !=(SceneHandle a, SceneHandle b) => a._value != b._value;
-        public override bool Equals(object obj) => obj is SceneHandle other && other._value == _value;
-        public override int GetHashCode() => _value;
-        public override string ToString() => _value.ToString();
     }
 
     public readonly struct Scene
@@ -41,7 +36,6 @@ namespace UnityEngine.SceneManagement
 
         public SceneHandle handle { get; }
         public string name { get; }
-        public bool isLoaded => handle == SceneManager.GetActiveScene().handle;
 
         public GameObject[] GetRootGameObjects()
         {
