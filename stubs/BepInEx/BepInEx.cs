@@ -24,16 +24,10 @@ namespace BepInEx
         {
             GUID = guid;
             Name = name;
-            Version = System.Version.TryParse(version, out Version parsed) ? parsed : null;
         }
 
         public string GUID { get; }
         public string Name { get; }
-
-        /// <summary>
-        /// The version string parsed; null when it does not parse.
-        /// </summary>
-        public Version Version { get; }
     }
 
     /// <summary>

@@ -135,11 +135,9 @@ public class EnemyParent : MonoBehaviour
 public class Enemy : MonoBehaviour
 {
     /// <summary>
-    /// The point the enemy was sent to investigate, if any, and whether it should only path
-    /// there.
+    /// The point the enemy was sent to investigate, if any.
     /// </summary>
     public Vector3? investigateTarget;
-    public bool investigatePathfindOnly;
 
     /// <summary>
     /// Moves the enemy to the position at once.
@@ -152,10 +150,9 @@ public class Enemy : MonoBehaviour
     /// <summary>
     /// Gives the enemy a point to investigate; called by SemiFunc.EnemyInvestigate.
     /// </summary>
-    public void Investigate(Vector3 position, bool pathfindOnly)
+    public void Investigate(Vector3 position)
     {
         investigateTarget = position;
-        investigatePathfindOnly = pathfindOnly;
     }
 }
 

@@ -1,8 +1,6 @@
 // Stand-in for the game's saved meta progress: MetaManager (the cosmetic tax tokens kept between
 // runs, and their save) and CosmeticTokenUI (the token counts shown to the player).
 using System.Collections.Generic;
-using System.IO;
-using System.Linq;
 using UnityEngine;
 
 public class MetaManager : MonoBehaviour
@@ -15,11 +13,6 @@ public class MetaManager : MonoBehaviour
     public List<int> cosmeticTokens = new List<int>();
 
     /// <summary>
-    /// Where Save writes the tokens; when blank, Save writes no file.
-    /// </summary>
-    public string saveFilePath;
-
-    /// <summary>
     /// How many times Save has run.
     /// </summary>
     public int saveCount;
@@ -30,16 +23,11 @@ public class MetaManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Writes the token list, one rarity value a line, to saveFilePath when set.
+    /// Saves the tokens; the stand-in writes no file and only counts the saves.
     /// </summary>
     public void Save()
     {
         saveCount++;
-        if (string.IsNullOrWhiteSpace(saveFilePath))
-        {
-            return;
-        }
-        File.WriteAllLines(saveFilePath, (cosmeticTokens ?? new List<int>()).Select(token => token.ToString(System.Globalization.CultureInfo.InvariantCulture)));
     }
 }
 

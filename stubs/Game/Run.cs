@@ -12,8 +12,6 @@ public class RunManager : MonoBehaviour
     {
         Normal,
         RunLevel,
-        Tutorial,
-        LobbyMenu,
         MainMenu,
         Shop,
         Recording
@@ -45,24 +43,15 @@ public class RunManager : MonoBehaviour
     public bool gameOver;
 
     /// <summary>
-    /// How many EnemiesSpawnedRemoveStart calls are still open.
-    /// </summary>
-    public int enemiesSpawnedRemoveDepth;
-
-    /// <summary>
-    /// Recorded by SemiFunc.OnSceneSwitch: how many switches, and the flags of the last one.
+    /// Recorded by SemiFunc.OnSceneSwitch: how many switches.
     /// </summary>
     public int sceneSwitchCount;
-    public bool sceneSwitchGameOver;
-    public bool sceneSwitchLeaveGame;
 
     /// <summary>
     /// The run level most recently entered, so a normal change from the shop or lobby goes on to
     /// the run level after it.
     /// </summary>
     private Level _lastRunLevel;
-
-    public bool EnemiesSpawnedRemoving => enemiesSpawnedRemoveDepth > 0;
 
     private void Awake()
     {
@@ -87,12 +76,6 @@ public class RunManager : MonoBehaviour
         {
             case ChangeLevelType.RunLevel:
                 target = RandomRunLevel();
-                break;
-            case ChangeLevelType.Tutorial:
-                target = levelTutorial;
-                break;
-            case ChangeLevelType.LobbyMenu:
-                target = levelLobbyMenu;
                 break;
             case ChangeLevelType.MainMenu:
                 target = levelMainMenu;
@@ -144,16 +127,14 @@ public class RunManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Opens a bracket around an enemy spawn; EnemiesSpawnedRemoveEnd closes it.
+    /// Open and close a bracket around an enemy spawn; the stand-in keeps nothing for it.
     /// </summary>
     public void EnemiesSpawnedRemoveStart()
     {
-        enemiesSpawnedRemoveDepth++;
     }
 
     public void EnemiesSpawnedRemoveEnd()
     {
-        enemiesSpawnedRemoveDepth = Mathf.Max(0, enemiesSpawnedRemoveDepth - 1);
     }
 
     private Level NextRunLevel()

@@ -111,7 +111,7 @@ public static class SemiFunc
             Enemy enemy = parent.GetComponentInChildren<Enemy>();
             if (enemy && Vector3.Distance(enemy.transform.position, position) <= range)
             {
-                enemy.Investigate(position, pathfindOnly);
+                enemy.Investigate(position);
             }
         }
     }
@@ -128,7 +128,5 @@ public static class SemiFunc
             return;
         }
         run.sceneSwitchCount++;
-        run.sceneSwitchGameOver = gameOver;
-        run.sceneSwitchLeaveGame = leaveGame;
     }
 }

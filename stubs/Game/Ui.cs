@@ -69,45 +69,25 @@ public class MenuCursor : MonoBehaviour
 {
     public static MenuCursor instance;
 
-    /// <summary>
-    /// True once Show has been called.
-    /// </summary>
-    public bool shown;
-
-    /// <summary>
-    /// The cursor is kept hidden until this time.
-    /// </summary>
-    public float overrideHideUntil;
-
-    /// <summary>
-    /// Whether the menu cursor is drawn: shown, and not hidden by an override.
-    /// </summary>
-    public bool Visible => shown && Time.time >= overrideHideUntil;
-
     private void Awake()
     {
         instance = this;
     }
 
     /// <summary>
-    /// Keeps the cursor hidden for the time from now.
+    /// Hides the cursor for the time from now, ends such a hide at once, or shows the cursor. The
+    /// stand-in draws no menu cursor, so these change nothing.
     /// </summary>
     public void OverrideHide(float time)
     {
-        overrideHideUntil = Time.time + time;
     }
 
-    /// <summary>
-    /// Ends a hide override at once.
-    /// </summary>
     public void OverrideHideReset()
     {
-        overrideHideUntil = 0f;
     }
 
     public void Show()
     {
-        shown = true;
     }
 }
 

@@ -15,13 +15,7 @@ public class Item : ScriptableObject
     /// </summary>
     public enum ItemType
     {
-        Tool,
-        Cart,
-        Drone,
-        Weapon,
-        Grenade,
-        HealthPack,
-        Upgrade
+        Tool
     }
 
     public string itemName;
@@ -109,7 +103,6 @@ public class ValuableObject : MonoBehaviour
     public float valueMax = 200f;
 
     public float dollarValueOriginal;
-    public float dollarValueCurrent;
 
     /// <summary>
     /// True once DollarValueSetLogic has set the value.
@@ -130,8 +123,8 @@ public class ValuableObject : MonoBehaviour
     }
 
     /// <summary>
-    /// Sets the valuable's value once: the original value, which is first rolled in whole dollars
-    /// from the value range when unset, becomes the current value. Later calls change nothing.
+    /// Sets the valuable's value once: the original value is rolled in whole dollars from the
+    /// value range when unset. Later calls change nothing.
     /// </summary>
     public void DollarValueSetLogic()
     {
@@ -144,7 +137,6 @@ public class ValuableObject : MonoBehaviour
             float roll = valueMin + (Mathf.Max(valueMin, valueMax) - valueMin) * (float)_random.NextDouble();
             dollarValueOriginal = (float)System.Math.Round(roll);
         }
-        dollarValueCurrent = dollarValueOriginal;
         dollarValueSet = true;
     }
 }

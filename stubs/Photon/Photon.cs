@@ -35,7 +35,6 @@ namespace ExitGames.Client.Photon
     public struct SendOptions
     {
         public static readonly SendOptions SendReliable = new SendOptions { Reliability = true };
-        public static readonly SendOptions SendUnreliable = new SendOptions { Reliability = false };
 
         public bool Reliability { get; set; }
     }
@@ -45,9 +44,7 @@ namespace Photon.Realtime
 {
     public enum ReceiverGroup
     {
-        Others = 0,
-        All = 1,
-        MasterClient = 2
+        Others
     }
 
     public class RaiseEventOptions
@@ -65,14 +62,12 @@ namespace Photon.Realtime
     /// </summary>
     public class Player
     {
-        internal Player(int actorNumber, bool isLocal)
+        internal Player(int actorNumber)
         {
             ActorNumber = actorNumber;
-            IsLocal = isLocal;
         }
 
         public int ActorNumber { get; }
-        public bool IsLocal { get; }
 
         /// <summary>
         /// True while this player is the master client of the room the local player is in.
@@ -85,25 +80,14 @@ namespace Photon.Pun
 {
     public enum RpcTarget
     {
-        All,
-        Others,
-        MasterClient,
-        AllBuffered,
-        OthersBuffered,
-        AllViaServer,
-        AllBufferedViaServer
+        MasterClient
     }
 
     public static class PhotonNetwork
     {
-        /// <summary>
-        /// The highest event code a game may raise; codes from 200 on belong to Photon itself.
-        /// </summary>
-        private const byte MaxGameEventCode = 199;
-
         private static readonly List<string> SentLines = new List<string>();
         private static readonly List<object> CallbackTargets = new List<object>();
-        private static Player _localPlayer = new Player(-1, true);
+        private static Player _localPlayer = new Player(-1);
         private static Player _masterClient;
 
         public static bool InRoom { get; private set; }
@@ -143,69 +127,31 @@ namespace Photon.Pun
         }
 
         /// <summary>
-        /// Sends a custom event to the receivers. False, with a warning, outside a room or for a
-        /// code Photon keeps for itself. Receivers All (and MasterClient on the master) get it
-        /// back locally as well.
+        /// Sends a custom event to the receivers.
         /// </summary>
         public static bool RaiseEvent(byte eventCode, object eventContent, RaiseEventOptions raiseEventOptions, SendOptions sendOptions)
         {
-            if (!InRoom || eventCode > MaxGameEventCode)
-            {
-                UnityEngine.Debug.LogWarning("RaiseEvent(" + eventCode + ") failed. Your event is not being sent! Check if your are in a Room and the eventCode must be less than 200 (0..199).");
-                return false;
-            }
             ReceiverGroup receivers = raiseEventOptions?.Receivers ?? ReceiverGroup.Others;
             Send("RaiseEvent code=" + eventCode + " from=" + LocalPlayer.ActorNumber + " to=" + receivers + " " + (sendOptions.Reliability ? "reliable" : "unreliable") + " content=" + Format(eventContent));
-            if (receivers == ReceiverGroup.All || (receivers == ReceiverGroup.MasterClient && IsMasterClient))
-            {
-                Dispatch(eventCode, LocalPlayer.ActorNumber, eventContent);
-            }
             return true;
         }
 
         /// <summary>
-        /// Creates a room object from a Resources prefab. Only the master client in a room may:
-        /// otherwise, or when the prefab is missing, null with an error line.
+        /// Creates a room object from a Resources prefab.
         /// </summary>
         public static GameObject InstantiateRoomObject(string prefabName, Vector3 position, Quaternion rotation, byte group = 0, object[] data = null)
         {
-            if (!InRoom)
-            {
-                UnityEngine.Debug.LogError("Can not Instantiate before the client joined/created a room. Prefab: " + prefabName);
-                return null;
-            }
-            if (!IsMasterClient)
-            {
-                UnityEngine.Debug.LogError("Failed to InstantiateRoomObject prefab: " + prefabName + ". Client should only call this as MasterClient.");
-                return null;
-            }
             GameObject prefab = Resources.Load<GameObject>(prefabName);
-            if (prefab == null)
-            {
-                UnityEngine.Debug.LogError("DefaultPool failed to load \"" + prefabName + "\". Make sure it's in a \"Resources\" folder.");
-                return null;
-            }
             GameObject instance = Object.Instantiate(prefab, position, rotation);
             Send("InstantiateRoomObject " + prefabName + " at " + Format(position));
             return instance;
         }
 
         /// <summary>
-        /// Removes a networked object for everyone in the room. Outside a room it does nothing but
-        /// log an error line.
+        /// Removes a networked object for everyone in the room.
         /// </summary>
         public static void Destroy(GameObject targetGo)
         {
-            if (targetGo == null)
-            {
-                UnityEngine.Debug.LogError("Failed to 'network-remove' GameObject because it's null.");
-                return;
-            }
-            if (!InRoom)
-            {
-                UnityEngine.Debug.LogError("Failed to 'network-remove' GameObject " + targetGo.name + ". Client is not in a room.");
-                return;
-            }
             Send("Destroy " + targetGo.name);
             Object.Destroy(targetGo);
         }
@@ -215,7 +161,7 @@ namespace Photon.Pun
         /// </summary>
         public static void JoinRoomAsHost()
         {
-            _localPlayer = new Player(1, true);
+            _localPlayer = new Player(1);
             _masterClient = _localPlayer;
             InRoom = true;
         }
@@ -225,15 +171,15 @@ namespace Photon.Pun
         /// </summary>
         public static void JoinRoomAsClient()
         {
-            _localPlayer = new Player(2, true);
-            _masterClient = new Player(1, false);
+            _localPlayer = new Player(2);
+            _masterClient = new Player(1);
             InRoom = true;
         }
 
         public static void LeaveRoom()
         {
             InRoom = false;
-            _localPlayer = new Player(-1, true);
+            _localPlayer = new Player(-1);
             _masterClient = null;
         }
 
@@ -312,12 +258,9 @@ namespace Photon.Pun
     /// </summary>
     public class PhotonView : MonoBehaviour
     {
-        public int ViewID { get; set; }
-
         /// <summary>
         /// In a room the call goes to the server (printed and kept in the outbox). It also runs
-        /// here when this client is among the targets (All; MasterClient on the master), and
-        /// outside a room it only runs here.
+        /// here when this client is the master, and outside a room it only runs here.
         /// </summary>
         public void RPC(string methodName, RpcTarget target, params object[] parameters)
         {
@@ -327,17 +270,8 @@ namespace Photon.Pun
                 Execute(methodName, parameters);
                 return;
             }
-            PhotonNetwork.Send("RPC " + methodName + " to=" + target + " viewID=" + ViewID + " args=" + PhotonNetwork.Format(parameters));
-            bool runsHere = target switch
-            {
-                RpcTarget.All => true,
-                RpcTarget.AllBuffered => true,
-                RpcTarget.AllViaServer => true,
-                RpcTarget.AllBufferedViaServer => true,
-                RpcTarget.MasterClient => PhotonNetwork.IsMasterClient,
-                _ => false
-            };
-            if (runsHere)
+            PhotonNetwork.Send("RPC " + methodName + " to=" + target + " args=" + PhotonNetwork.Format(parameters));
+            if (PhotonNetwork.IsMasterClient)
             {
                 Execute(methodName, parameters);
             }
@@ -345,11 +279,10 @@ namespace Photon.Pun
 
         /// <summary>
         /// Calls the method of that name taking these arguments on every behaviour of this
-        /// GameObject that defines it; an error line when none does.
+        /// GameObject that defines it.
         /// </summary>
         private void Execute(string methodName, object[] parameters)
         {
-            bool found = false;
             foreach (MonoBehaviour behaviour in gameObject.GetComponents<MonoBehaviour>())
             {
                 MethodInfo method = behaviour.GetType()
@@ -359,7 +292,6 @@ namespace Photon.Pun
                 {
                     continue;
                 }
-                found = true;
                 try
                 {
                     method.Invoke(behaviour, parameters);
@@ -368,10 +300,6 @@ namespace Photon.Pun
                 {
                     ExceptionDispatchInfo.Capture(ex.InnerException).Throw();
                 }
-            }
-            if (!found)
-            {
-                UnityEngine.Debug.LogError("PhotonView with ID " + ViewID + " has no method \"" + methodName + "\" that takes the arguments " + PhotonNetwork.Format(parameters) + ".");
             }
         }
 
