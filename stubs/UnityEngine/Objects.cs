@@ -11,6 +11,7 @@ namespace UnityEngine
 {
     public enum HideFlags
     {
+        None,
         HideAndDontSave
     }
 
@@ -609,7 +610,6 @@ namespace UnityEngine
     public static class Debug
     {
         public static void LogWarning(object message) => Console.WriteLine("Warning: " + message);
-        public static void LogError(object message) => Console.WriteLine("Error: " + message);
         public static void LogException(Exception exception) => Console.WriteLine("Exception: " + exception);
     }
 }
