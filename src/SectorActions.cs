@@ -146,7 +146,7 @@ namespace Alranix.SpawnBrowser
             // Prefers the level's narrative name and falls back to its object name, then to a
             // fixed placeholder when no run or level exists.
             var levelName = RunManager.instance?.levelCurrent?.NarrativeName;
-            if (levelName == null)
+            if (string.IsNullOrEmpty(levelName))
                 levelName = RunManager.instance?.levelCurrent?.name ?? "No active level";
 
             return new SectorRuntimeSnapshot(
@@ -322,6 +322,12 @@ namespace Alranix.SpawnBrowser
                 return;
             }
 
+            if (SectorAccess.IsPlayerDead(player))
+            {
+                _state.PushToast(SectorAccess.GetPlayerName(player) + " is down. Revive them first.");
+                return;
+            }
+
             // Missing health is floored at zero, so a player above max is treated as full rather
             // than given a negative heal.
             int missing = Mathf.Max(0, SectorAccess.GetMaxHealth(health) - SectorAccess.GetHealth(health));
@@ -358,7 +364,8 @@ namespace Alranix.SpawnBrowser
         /// <summary>
         /// After the currency guards, the amount is clamped to 1–999, so 0 or a negative entry
         /// grants one token and 5000 grants 999. Singleplayer writes the bank directly; multiplayer
-        /// only broadcasts, and the toast reports sending, not receipt.
+        /// broadcasts to the whole room, the host included, and the toast reports sending, not
+        /// receipt.
         /// </summary>
         public void AddLobbyTaxToken(SemiFunc.Rarity rarity, int amount)
         {
@@ -393,7 +400,7 @@ namespace Alranix.SpawnBrowser
 
         /// <summary>
         /// Heals every player with missing health and counts only those actually healed; players
-        /// with no health component or already full are skipped silently.
+        /// with no health component, dead or already full are skipped silently.
         /// </summary>
         public void HealAllPlayers()
         {
@@ -405,7 +412,7 @@ namespace Alranix.SpawnBrowser
             {
                 var health = SectorAccess.GetPlayerHealth(player);
 
-                if (health == null)
+                if (health == null || SectorAccess.IsPlayerDead(player))
                     continue;
 
                 int missing = Mathf.Max(0, SectorAccess.GetMaxHealth(health) - SectorAccess.GetHealth(health));

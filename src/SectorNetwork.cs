@@ -1,7 +1,7 @@
 /*
  * Sends and receives reward-token grants as a custom Photon event. The host raises the event for
- * the other clients, and each receiver's HandleEvent checks the sender and the payload before
- * adding the tokens locally and reporting the result as an overlay toast.
+ * everyone in the room, itself included, and each receiver's HandleEvent checks the sender and
+ * the payload before adding the tokens locally and reporting the result as an overlay toast.
  */
 using ExitGames.Client.Photon;
 using Photon.Pun;
@@ -28,11 +28,11 @@ internal static class SectorNetwork
 		{
 			return false;
 		}
-		// The payload is an array of the rarity as an int and the amount. Sending to Others means
-		// the host does not receive its own grant.
+		// The payload is an array of the rarity as an int and the amount. Sending to All means
+		// the host receives its own grant too.
 		return PhotonNetwork.RaiseEvent(TaxTokenEventCode, new object[2] { (int)rarity, amount }, new RaiseEventOptions
 		{
-			Receivers = ReceiverGroup.Others
+			Receivers = ReceiverGroup.All
 		}, SendOptions.SendReliable);
 	}
 

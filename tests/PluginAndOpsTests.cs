@@ -162,6 +162,10 @@ namespace Alranix.SpawnBrowser.Tests
             Engine.RunFrame();
             Assert.True(Drew("label", "CLIENT MODE"));
             Assert.True(Drew("label", "WORLD CONTROLS OFF"));
+
+            World.Run.levelCurrent.NarrativeName = "";
+            Engine.RunFrame();
+            Assert.True(Drew("label", "LIVE RUN: Level - Manor"));
         }
 
         [Fact]
@@ -201,12 +205,14 @@ namespace Alranix.SpawnBrowser.Tests
         public void QuickActionsReviveHealRefillRedirectDespawnAndRecall()
         {
             Open();
+            Click("Heal Everyone");
+            Assert.Equal("Healed 1 player(s).", Toast);
+            Assert.Equal(100, World.LocalPlayer.playerHealth.health);
             Click("Revive Everyone");
             Assert.Equal("Revive requested for 1 player(s).", Toast);
             Assert.False(World.DeadPlayer.deadSet);
             Click("Heal Everyone");
-            Assert.Equal("Healed 2 player(s).", Toast);
-            Assert.Equal(100, World.LocalPlayer.playerHealth.health);
+            Assert.Equal("Healed 1 player(s).", Toast);
             Assert.Equal(100, World.DeadPlayer.playerHealth.health);
             Click("Refill Me");
             Assert.Equal(40f, World.Controller.EnergyCurrent);

@@ -82,6 +82,8 @@ namespace Alranix.SpawnBrowser.Tests
             Assert.Equal(100, World.LocalPlayer.playerHealth.health);
             Click("Heal", 2);
             Assert.Equal("Kai is already full.", Toast);
+            Click("Heal", 3);
+            Assert.Equal("Tomo is down. Revive them first.", Toast);
             Click("Revive", 2);
             Assert.Equal("That player is not in a revivable state.", Toast);
             Click("Revive", 3);

@@ -79,8 +79,8 @@ namespace Alranix.SpawnBrowser.Tests
             PhotonNetwork.JoinRoomAsHost();
             Engine.RunFrame();
             Click("Gold Token");
-            Assert.Equal("[photon] RaiseEvent code=171 from=1 to=Others reliable content=[3, 3]", PhotonNetwork.Outbox.Last());
-            Assert.Equal(4, World.Bank.cosmeticTokens.Count);
+            Assert.Equal("[photon] RaiseEvent code=171 from=1 to=All reliable content=[3, 3]", PhotonNetwork.Outbox.Last());
+            Assert.Equal(new[] { 0, 1, 1, 1, 3, 3, 3 }, World.Bank.cosmeticTokens);
             Assert.Equal("Sent 3 gold tax token(s) to Spawn Browser clients.", Toast);
         }
 

@@ -44,7 +44,8 @@ namespace Photon.Realtime
 {
     public enum ReceiverGroup
     {
-        Others
+        Others,
+        All
     }
 
     public class RaiseEventOptions
@@ -127,12 +128,17 @@ namespace Photon.Pun
         }
 
         /// <summary>
-        /// Sends a custom event to the receivers.
+        /// Sends a custom event to the receivers; with All the server hands it back to the sender
+        /// as well.
         /// </summary>
         public static bool RaiseEvent(byte eventCode, object eventContent, RaiseEventOptions raiseEventOptions, SendOptions sendOptions)
         {
             ReceiverGroup receivers = raiseEventOptions?.Receivers ?? ReceiverGroup.Others;
             Send("RaiseEvent code=" + eventCode + " from=" + LocalPlayer.ActorNumber + " to=" + receivers + " " + (sendOptions.Reliability ? "reliable" : "unreliable") + " content=" + Format(eventContent));
+            if (receivers == ReceiverGroup.All)
+            {
+                Dispatch(eventCode, LocalPlayer.ActorNumber, eventContent);
+            }
             return true;
         }
 
