@@ -3,7 +3,6 @@
 // items, valuable presets and enemy orbs, cosmetic boxes, valuables in the scene, level points,
 // the truck's safety spawn, two extraction points, the token bank, props and a main camera.
 using System.Collections.Generic;
-using System.Globalization;
 using System.Linq;
 using System.Text;
 using Photon.Pun;

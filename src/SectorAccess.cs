@@ -9,7 +9,6 @@
  * therefore never see an exception from here and must check returned nulls, defaults and booleans
  * themselves.
  */
-using System;
 using System.Collections.Generic;
 using System.Reflection;
 using HarmonyLib;

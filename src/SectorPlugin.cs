@@ -8,15 +8,12 @@
  * hides the window.
  */
 using System.Collections.Generic;
-using System.Runtime.CompilerServices;
 using BepInEx;
 using BepInEx.Configuration;
 using ExitGames.Client.Photon;
-using HarmonyLib;
 using Photon.Pun;
 using Photon.Realtime;
 using UnityEngine;
-using UnityEngine.Events;
 using UnityEngine.SceneManagement;
 
 namespace Alranix.SpawnBrowser

@@ -10,13 +10,10 @@
  * the next.
  */
 using System;
-using System.Collections.Generic;
 using System.Linq;
-using BepInEx;
 using BepInEx.Configuration;
 using BepInEx.Logging;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 
 namespace Alranix.SpawnBrowser
 {

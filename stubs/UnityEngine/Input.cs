@@ -1,6 +1,5 @@
 // Stand-in for the Unity engine's input, time, screen, cursor and texture classes. Input, Time,
 // Screen and Application read the state that HostStubs.Engine drives frame by frame.
-using System;
 using System.Collections.Generic;
 
 namespace UnityEngine
