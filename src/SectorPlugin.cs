@@ -18,7 +18,7 @@ using UnityEngine.SceneManagement;
 
 namespace Alranix.SpawnBrowser
 {
-    [BepInPlugin("Alranix.SpawnBrowser", "SelviRex", "4.6.1")]
+    [BepInPlugin(PluginGuid, PluginName, PluginVersion)]
     internal sealed class SectorPlugin : BaseUnityPlugin, IOnEventCallback
     {
         internal const string PluginGuid = "Alranix.SpawnBrowser";

@@ -227,7 +227,7 @@ namespace Alranix.SpawnBrowser
 
             GUILayout.BeginVertical();
             GUILayout.Label("SPAWN BROWSER", styles.Title);
-            GUILayout.Label("Alranix 4.6.1  /  R.E.P.O.", styles.Subtitle);
+            GUILayout.Label("Alranix " + SectorPlugin.PluginVersion + "  /  R.E.P.O.", styles.Subtitle);
             GUILayout.EndVertical();
 
             GUILayout.FlexibleSpace();
