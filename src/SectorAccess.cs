@@ -102,9 +102,9 @@ internal static class SectorAccess
 	/// <summary>
 	/// Invoked with no arguments, so the member found must take no parameters.
 	/// </summary>
-	private static readonly MethodInfo MetaManagerSaveMethod = AccessTools.Method(typeof(MetaManager), "Save", null, null);
+	private static readonly MethodInfo MetaManagerSaveMethod = AccessTools.Method(typeof(MetaManager), "Save");
 
-	private static readonly MethodInfo CosmeticTokenUiSetupMethod = AccessTools.Method(typeof(CosmeticTokenUI), "Setup", null, null);
+	private static readonly MethodInfo CosmeticTokenUiSetupMethod = AccessTools.Method(typeof(CosmeticTokenUI), "Setup");
 
 	private static readonly FieldInfo RoundDirectorExtractionPointActiveField = AccessTools.Field(typeof(RoundDirector), "extractionPointActive");
 
@@ -119,12 +119,12 @@ internal static class SectorAccess
 	/// <summary>
 	/// Invoked with no arguments.
 	/// </summary>
-	private static readonly MethodInfo ExtractionPointOnClickMethod = AccessTools.Method(typeof(ExtractionPoint), "OnClick", null, null);
+	private static readonly MethodInfo ExtractionPointOnClickMethod = AccessTools.Method(typeof(ExtractionPoint), "OnClick");
 
 	/// <summary>
 	/// Invoked with a single ExtractionPoint.State argument.
 	/// </summary>
-	private static readonly MethodInfo ExtractionPointStateSetMethod = AccessTools.Method(typeof(ExtractionPoint), "StateSet", null, null);
+	private static readonly MethodInfo ExtractionPointStateSetMethod = AccessTools.Method(typeof(ExtractionPoint), "StateSet");
 
 	private static readonly FieldInfo RunManagerDebugLevelField = AccessTools.Field(typeof(RunManager), "debugLevel");
 
@@ -509,16 +509,7 @@ internal static class SectorAccess
 		try
 		{
 			object value = fieldInfo.GetValue(instance);
-			T? val;
-			if (value is T)
-			{
-				val = (T)value;
-			}
-			else
-			{
-				val = fallback;
-			}
-			return val;
+			return value is T typedValue ? typedValue : fallback;
 		}
 		catch
 		{
@@ -592,7 +583,7 @@ internal static class SectorAccess
 		}
 		try
 		{
-			methodInfo!.Invoke(instance, parameters);
+			methodInfo.Invoke(instance, parameters);
 			return true;
 		}
 		catch

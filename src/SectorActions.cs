@@ -1030,8 +1030,7 @@ namespace Alranix.SpawnBrowser
                 return;
             }
 
-            var countParsed = 1;
-            bool hasCount = int.TryParse(tokens[tokens.Length - 1], out countParsed);
+            bool hasCount = int.TryParse(tokens[tokens.Length - 1], out var countParsed);
             countParsed = Mathf.Clamp(countParsed, 1, 25);
 
             var kindToken = tokens[1].ToLowerInvariant();

@@ -126,8 +126,7 @@ internal sealed class SectorCatalog
 		// Each builder appends to _entries. Queries sort the results, so this order only matters
 		// for the exact-match lookup.
 		Action[] builders = new Action[4] { BuildEnemyEntries, BuildItemEntries, BuildValuableEntries, BuildCosmeticWorldObjectEntries };
-		Action[] array = builders;
-		foreach (Action builder in array)
+		foreach (Action builder in builders)
 		{
 			try
 			{

@@ -20,7 +20,7 @@ internal sealed class SectorCopyAssets : MonoBehaviour
 		foreach (Object item in _owned)
 		{
 			// The Unity bool check skips entries that are null or already destroyed.
-			if ((bool)item)
+			if (item)
 			{
 				Object.Destroy(item);
 			}

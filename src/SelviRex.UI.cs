@@ -873,7 +873,7 @@ namespace Alranix.SpawnBrowser
             if (suggestions.Count > 0)
             {
                 GUILayout.Space(8f);
-                GUILayout.Label("Run levels: " + string.Join("  |  ", suggestions.ToArray()), styles.SectionBody);
+                GUILayout.Label("Run levels: " + string.Join("  |  ", suggestions), styles.SectionBody);
             }
             GUILayout.Space(4f);
             GUILayout.Label("Quick targets: next, random, refresh, shop, lobby, arena, recording, or a run level name.", styles.MicroLabel);
