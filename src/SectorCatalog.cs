@@ -43,13 +43,13 @@ internal sealed class SectorCatalog
 	/// These counts read the current list without refreshing it, so they show zero until some query
 	/// has triggered a build.
 	/// </summary>
-	public int EnemyCount => _entries.Count((SectorSpawnEntry entry) => entry.Kind == SectorSpawnKind.Enemy);
+	public int EnemyCount => _entries.Count(entry => entry.Kind == SectorSpawnKind.Enemy);
 
-	public int ItemCount => _entries.Count((SectorSpawnEntry entry) => entry.Kind == SectorSpawnKind.Item);
+	public int ItemCount => _entries.Count(entry => entry.Kind == SectorSpawnKind.Item);
 
-	public int ValuableCount => _entries.Count((SectorSpawnEntry entry) => entry.Kind == SectorSpawnKind.Valuable);
+	public int ValuableCount => _entries.Count(entry => entry.Kind == SectorSpawnKind.Valuable);
 
-	public int CosmeticBoxCount => _entries.Count((SectorSpawnEntry entry) => entry.Kind == SectorSpawnKind.CosmeticBox);
+	public int CosmeticBoxCount => _entries.Count(entry => entry.Kind == SectorSpawnKind.CosmeticBox);
 
 	public SectorCatalog(ManualLogSource logger)
 	{
@@ -89,7 +89,7 @@ internal sealed class SectorCatalog
 		string lowered = trimmed.ToLowerInvariant();
 		// Exact match first: the key against the lowered query, or the display name ignoring case.
 		// This takes the first hit in build order, not in alphabetical order.
-		SectorSpawnEntry entry = _entries.FirstOrDefault((SectorSpawnEntry candidate) => candidate.Kind == kind && (candidate.Key.Equals(lowered, StringComparison.Ordinal) || candidate.DisplayName.Equals(trimmed, StringComparison.OrdinalIgnoreCase)));
+		SectorSpawnEntry entry = _entries.FirstOrDefault(candidate => candidate.Kind == kind && (candidate.Key.Equals(lowered, StringComparison.Ordinal) || candidate.DisplayName.Equals(trimmed, StringComparison.OrdinalIgnoreCase)));
 		if (entry != null)
 		{
 			return entry;
@@ -99,7 +99,7 @@ internal sealed class SectorCatalog
 		return (from candidate in _entries
 			where candidate.Kind == kind
 			orderby candidate.DisplayName
-			select candidate).FirstOrDefault((SectorSpawnEntry candidate) => candidate.Key.StartsWith(lowered, StringComparison.Ordinal) || candidate.SearchText.Contains(lowered, StringComparison.Ordinal));
+			select candidate).FirstOrDefault(candidate => candidate.Key.StartsWith(lowered, StringComparison.Ordinal) || candidate.SearchText.Contains(lowered, StringComparison.Ordinal));
 	}
 
 	internal void Invalidate()
@@ -111,7 +111,7 @@ internal sealed class SectorCatalog
 
 	internal void RefreshIfNeeded()
 	{
-		if (!(Time.unscaledTime < _nextRefreshTime))
+		if (Time.unscaledTime >= _nextRefreshTime)
 		{
 			// The next refresh time is set before building, so a build that throws is not retried
 			// on every call.
@@ -154,7 +154,7 @@ internal sealed class SectorCatalog
 			.Concat(Resources.FindObjectsOfTypeAll<EnemySetup>()))
 		{
 			// Skips destroyed setups and setups without at least one valid spawn prefab.
-			if (!enemySetup || enemySetup.spawnObjects == null || !enemySetup.spawnObjects.Any((PrefabRef p) => p != null && p.IsValid()))
+			if (!enemySetup || enemySetup.spawnObjects == null || !enemySetup.spawnObjects.Any(p => p != null && p.IsValid()))
 			{
 				continue;
 			}
@@ -165,8 +165,8 @@ internal sealed class SectorCatalog
 				// Snatcher is listed as "Pony", but its search text keeps both names, so either
 				// one finds it.
 				bool isSnatcher = rawName == "Snatcher";
-				string displayName = (isSnatcher ? "Pony" : rawName);
-				_entries.Add(new SectorSpawnEntry(SectorSpawnKind.Enemy, key, displayName, isSnatcher ? "Snatcher" : "Enemy profile", BuildSearchText(isSnatcher ? "Pony" : null, rawName, enemySetup.name, string.Join(" ", enemySetup.spawnObjects.Where((PrefabRef p) => p != null).Select((PrefabRef p) => p.PrefabName)), "enemy"), enemySetup, null, null));
+				string displayName = isSnatcher ? "Pony" : rawName;
+				_entries.Add(new SectorSpawnEntry(SectorSpawnKind.Enemy, key, displayName, isSnatcher ? "Snatcher" : "Enemy profile", BuildSearchText(isSnatcher ? "Pony" : null, rawName, enemySetup.name, string.Join(" ", enemySetup.spawnObjects.Where(p => p != null).Select(p => p.PrefabName)), "enemy"), enemySetup, null, null));
 			}
 		}
 	}
@@ -181,7 +181,7 @@ internal sealed class SectorCatalog
 		HashSet<string> seen = new HashSet<string>(StringComparer.Ordinal);
 		foreach (Item candidate in StatsManager.instance.itemDictionary.Values.Concat(Resources.FindObjectsOfTypeAll<Item>()))
 		{
-			if (!(candidate == null) && !candidate.disabled && candidate.prefab != null && candidate.prefab.IsValid())
+			if (candidate != null && !candidate.disabled && candidate.prefab != null && candidate.prefab.IsValid())
 			{
 				string rawName = CleanItemName(candidate.name);
 				string key = rawName.ToLowerInvariant();
@@ -192,7 +192,7 @@ internal sealed class SectorCatalog
 				// The item's own itemName becomes the label only the first time that trimmed name
 				// appears, ignoring case. Later items with the same name, or items with a blank
 				// name, fall back to the cleaned asset name.
-				string label = (string.IsNullOrWhiteSpace(candidate.itemName) || !usedNames.Add(candidate.itemName.Trim()) ? rawName : candidate.itemName.Trim());
+				string label = string.IsNullOrWhiteSpace(candidate.itemName) || !usedNames.Add(candidate.itemName.Trim()) ? rawName : candidate.itemName.Trim();
 				_entries.Add(new SectorSpawnEntry(SectorSpawnKind.Item, key, label, rawName + " / " + candidate.itemType, BuildSearchText(rawName, candidate.itemName, candidate.name, candidate.prefab.PrefabName, candidate.description, candidate.itemType.ToString(), "item"), null, candidate, null));
 			}
 		}
@@ -213,7 +213,7 @@ internal sealed class SectorCatalog
 		HashSet<string> seenPaths = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 		void AddPreset(LevelValuables preset, string source)
 		{
-			if (!(preset == null) && seenPresets.Add(preset))
+			if (preset != null && seenPresets.Add(preset))
 			{
 				foreach (PrefabRef valuable in EnumerateValuables(preset))
 				{
@@ -255,7 +255,7 @@ internal sealed class SectorCatalog
 
 	private void BuildEnemyValuableEntries(HashSet<string> seen)
 	{
-		if (!(AssetManager.instance == null))
+		if (AssetManager.instance != null)
 		{
 			AddEnemyValuableEntry(seen, SectorAccess.GetEnemyValuableSmall(AssetManager.instance), "Small");
 			AddEnemyValuableEntry(seen, SectorAccess.GetEnemyValuableMedium(AssetManager.instance), "Medium");
@@ -321,7 +321,7 @@ internal sealed class SectorCatalog
 
 	private static IEnumerable<PrefabRef> EnumerateValuables(LevelValuables preset)
 	{
-		if (!(preset == null))
+		if (preset != null)
 		{
 			// Yields the seven size lists in this fixed order, lazily, skipping any that are null.
 			foreach (PrefabRef valuable in Enumerate(preset.tiny).Concat(Enumerate(preset.small)).Concat(Enumerate(preset.medium))
@@ -339,7 +339,7 @@ internal sealed class SectorCatalog
 	{
 		// Drops null and blank fragments, joins the rest with spaces and lowercases the result:
 		// ("Duck", null, "Item Duck") gives "duck item duck".
-		return string.Join(" ", fragments.Where((string fragment) => !string.IsNullOrWhiteSpace(fragment))).ToLowerInvariant();
+		return string.Join(" ", fragments.Where(fragment => !string.IsNullOrWhiteSpace(fragment))).ToLowerInvariant();
 	}
 
 	private static string CleanEnemyName(string rawName)

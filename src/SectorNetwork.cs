@@ -75,8 +75,8 @@ internal static class SectorNetwork
 		}
 		// For example, a bare byte 2 gives rarity 2 and amount 1, and the array {1, 5} gives
 		// rarity 1 and amount 5.
-		object rawRarity = ((data is object[] { Length: not 0 } rarityArray) ? rarityArray[0] : data);
-		object rawAmount = ((data is object[] { Length: >1 } amountArray) ? amountArray[1] : null);
+		object rawRarity = data is object[] { Length: not 0 } rarityArray ? rarityArray[0] : data;
+		object rawAmount = data is object[] { Length: >1 } amountArray ? amountArray[1] : null;
 		int rarityValue = rawRarity switch
 		{
 			byte byteRarity => byteRarity, 
@@ -99,18 +99,14 @@ internal static class SectorNetwork
 		default:
 			// A missing or non-numeric amount is only allowed when no second element was sent. A
 			// two-element array with an unusable amount fails.
-			if (!(data is object[] { Length: 2 }))
+			if (data is object[] { Length: 2 })
 			{
-				break;
+				return false;
 			}
-			return false;
+			break;
 		}
 		// Uses the same 1 to 999 range as the sender.
-		if (amount >= 1)
-		{
-			return amount <= 999;
-		}
-		return false;
+		return amount >= 1 && amount <= 999;
 	}
 
 	private static string GetRarityName(SemiFunc.Rarity rarity)
