@@ -185,12 +185,12 @@ internal static class SectorAccess
 	/// </summary>
 	public static string GetLocalSteamId()
 	{
-		string fieldValue = GetFieldValue(PlayerControllerSteamIdField, PlayerController.instance, string.Empty);
-		if (string.IsNullOrWhiteSpace(fieldValue))
+		string controllerSteamId = GetFieldValue(PlayerControllerSteamIdField, PlayerController.instance, string.Empty);
+		if (string.IsNullOrWhiteSpace(controllerSteamId))
 		{
 			return GetPlayerSteamId(PlayerAvatar.instance);
 		}
-		return fieldValue;
+		return controllerSteamId;
 	}
 
 	/// <summary>
@@ -284,9 +284,9 @@ internal static class SectorAccess
 		{
 			return false;
 		}
-		List<string> fieldValue = GetFieldValue<List<string>>(EnemyDirectorDebugNoVisionField, enemyDirector);
+		List<string> steamIds = GetFieldValue<List<string>>(EnemyDirectorDebugNoVisionField, enemyDirector);
 		// A null or non-list stored value reads as false.
-		return fieldValue?.Contains(steamId) ?? false;
+		return steamIds?.Contains(steamId) ?? false;
 	}
 
 	public static void SetEnemyNoVision(EnemyDirector enemyDirector, string steamId, bool enabled)
@@ -316,23 +316,23 @@ internal static class SectorAccess
 	/// </summary>
 	public static bool AddTaxTokens(SemiFunc.Rarity rarity, int amount)
 	{
-		MetaManager instance = MetaManager.instance;
-		List<int> fieldValue = GetFieldValue<List<int>>(MetaManagerCosmeticTokensField, instance);
-		if (fieldValue == null)
+		MetaManager metaManager = MetaManager.instance;
+		List<int> tokens = GetFieldValue<List<int>>(MetaManagerCosmeticTokensField, metaManager);
+		if (tokens == null)
 		{
 			return false;
 		}
 		// Example: amount 0 adds 1 token, amount 5000 adds 999.
-		int num = Mathf.Clamp(amount, 1, 999);
-		for (int i = 0; i < num; i++)
+		int tokenCount = Mathf.Clamp(amount, 1, 999);
+		for (int i = 0; i < tokenCount; i++)
 		{
-			fieldValue.Add((int)rarity);
+			tokens.Add((int)rarity);
 		}
 		// Runs after the list is extended, so the UI refresh and the save both happen with the new
 		// tokens in place. Their results are ignored, so the method returns true even if either
 		// call fails.
 		InvokeMethod(CosmeticTokenUiSetupMethod, CosmeticTokenUI.instance);
-		InvokeMethod(MetaManagerSaveMethod, instance);
+		InvokeMethod(MetaManagerSaveMethod, metaManager);
 		return true;
 	}
 

@@ -1035,17 +1035,17 @@ namespace Alranix.SpawnBrowser
 
             var kindToken = tokens[1].ToLowerInvariant();
             int nameStart = 2;
-            // nameEnd is the word count passed to string.Join, not an end index. For "spawn enemy
-            // big duck 3" there are 5 tokens and a count, so 5 − 3 = 2 words from index 2 give
-            // "big duck". For "spawn enemy 3", 3 − 3 = 0 words and the missing-name toast fires.
-            int nameEnd = hasCount ? tokens.Length - 3 : tokens.Length - 2;
-            if (nameEnd < 1)
+            // The name is every word between the kind and the count. For "spawn enemy big duck 3"
+            // there are 5 tokens and a count, so 5 − 3 = 2 words from index 2 give "big duck".
+            // For "spawn enemy 3", 3 − 3 = 0 words and the missing-name toast fires.
+            int nameWordCount = hasCount ? tokens.Length - 3 : tokens.Length - 2;
+            if (nameWordCount < 1)
             {
                 _state.PushToast("Spawn command is missing a target name.");
                 return;
             }
 
-            var query = string.Join(" ", tokens, nameStart, nameEnd);
+            var query = string.Join(" ", tokens, nameStart, nameWordCount);
             if (!TryParseKind(kindToken, out var kind))
             {
                 _state.PushToast("Unknown spawn type: " + kindToken);
@@ -1446,11 +1446,11 @@ namespace Alranix.SpawnBrowser
             if (RunManager.instance?.levels == null)
                 return null;
 
-            var exactMatch = RunManager.instance.levels.FirstOrDefault(level2 => LevelMatches(level2, target, false));
+            var exactMatch = RunManager.instance.levels.FirstOrDefault(level => LevelMatches(level, target, false));
             if (exactMatch != null)
                 return exactMatch;
 
-            return RunManager.instance.levels.FirstOrDefault(level2 => LevelMatches(level2, target, true));
+            return RunManager.instance.levels.FirstOrDefault(level => LevelMatches(level, target, true));
         }
 
         /// <summary>

@@ -158,15 +158,15 @@ internal sealed class SectorCatalog
 			{
 				continue;
 			}
-			string rawName = CleanEnemyName(enemySetup.name);
-			string key = rawName.ToLowerInvariant();
+			string cleanedName = CleanEnemyName(enemySetup.name);
+			string key = cleanedName.ToLowerInvariant();
 			if (seen.Add(key))
 			{
 				// Snatcher is listed as "Pony", but its search text keeps both names, so either
 				// one finds it.
-				bool isSnatcher = rawName == "Snatcher";
-				string displayName = isSnatcher ? "Pony" : rawName;
-				_entries.Add(new SectorSpawnEntry(SectorSpawnKind.Enemy, key, displayName, isSnatcher ? "Snatcher" : "Enemy profile", BuildSearchText(isSnatcher ? "Pony" : null, rawName, enemySetup.name, string.Join(" ", enemySetup.spawnObjects.Where(p => p != null).Select(p => p.PrefabName)), "enemy"), enemySetup, null, null));
+				bool isSnatcher = cleanedName == "Snatcher";
+				string displayName = isSnatcher ? "Pony" : cleanedName;
+				_entries.Add(new SectorSpawnEntry(SectorSpawnKind.Enemy, key, displayName, isSnatcher ? "Snatcher" : "Enemy profile", BuildSearchText(isSnatcher ? "Pony" : null, cleanedName, enemySetup.name, string.Join(" ", enemySetup.spawnObjects.Where(p => p != null).Select(p => p.PrefabName)), "enemy"), enemySetup, null, null));
 			}
 		}
 	}
@@ -183,8 +183,8 @@ internal sealed class SectorCatalog
 		{
 			if (candidate != null && !candidate.disabled && candidate.prefab != null && candidate.prefab.IsValid())
 			{
-				string rawName = CleanItemName(candidate.name);
-				string key = rawName.ToLowerInvariant();
+				string cleanedName = CleanItemName(candidate.name);
+				string key = cleanedName.ToLowerInvariant();
 				if (!seen.Add(key))
 				{
 					continue;
@@ -192,8 +192,8 @@ internal sealed class SectorCatalog
 				// The item's own itemName becomes the label only the first time that trimmed name
 				// appears, ignoring case. Later items with the same name, or items with a blank
 				// name, fall back to the cleaned asset name.
-				string label = string.IsNullOrWhiteSpace(candidate.itemName) || !usedNames.Add(candidate.itemName.Trim()) ? rawName : candidate.itemName.Trim();
-				_entries.Add(new SectorSpawnEntry(SectorSpawnKind.Item, key, label, rawName + " / " + candidate.itemType, BuildSearchText(rawName, candidate.itemName, candidate.name, candidate.prefab.PrefabName, candidate.description, candidate.itemType.ToString(), "item"), null, candidate, null));
+				string label = string.IsNullOrWhiteSpace(candidate.itemName) || !usedNames.Add(candidate.itemName.Trim()) ? cleanedName : candidate.itemName.Trim();
+				_entries.Add(new SectorSpawnEntry(SectorSpawnKind.Item, key, label, cleanedName + " / " + candidate.itemType, BuildSearchText(cleanedName, candidate.itemName, candidate.name, candidate.prefab.PrefabName, candidate.description, candidate.itemType.ToString(), "item"), null, candidate, null));
 			}
 		}
 	}
@@ -219,8 +219,8 @@ internal sealed class SectorCatalog
 				{
 					if (valuable != null && valuable.IsValid() && seenPaths.Add(valuable.ResourcePath))
 					{
-						string rawName = CleanValuableName(valuable.PrefabName);
-						string label = rawName;
+						string cleanedName = CleanValuableName(valuable.PrefabName);
+						string label = cleanedName;
 						// A second prefab with the same cleaned name gets its source appended: two
 						// prefabs that both clean to "Vase" in level X become "Vase" and "Vase
 						// (X)".

@@ -643,19 +643,19 @@ namespace Alranix.SpawnBrowser
             GUILayout.Space(8f);
             _state.SpawnScroll = GUILayout.BeginScrollView(_state.SpawnScroll, GUIStyle.none, GUI.skin.verticalScrollbar);
 
-            foreach (var item in entries)
+            foreach (var entry in entries)
             {
                 GUILayout.BeginHorizontal(styles.PanelAlt);
                 GUILayout.BeginVertical();
-                GUILayout.Label(item.DisplayName, styles.ItemTitle);
-                GUILayout.Label(item.Subtitle, styles.ItemSubtitle);
+                GUILayout.Label(entry.DisplayName, styles.ItemTitle);
+                GUILayout.Label(entry.Subtitle, styles.ItemSubtitle);
                 GUILayout.EndVertical();
                 GUILayout.FlexibleSpace();
                 if (GUILayout.Button(string.Format("Deploy x{0}", _state.SpawnAmount), styles.AccentButton, GUILayout.Width(150f), GUILayout.Height(34f)))
                 {
                     // Each delegate captures its own row's entry and reads SpawnAmount only when
                     // it runs.
-                    _pendingAction = delegate { _actions.Spawn(item, _state.SpawnAmount); };
+                    _pendingAction = delegate { _actions.Spawn(entry, _state.SpawnAmount); };
                 }
                 GUILayout.EndHorizontal();
                 GUILayout.Space(8f);
