@@ -125,7 +125,7 @@ internal sealed class SectorCatalog
 		_entries.Clear();
 		// Each builder appends to _entries. Queries sort the results, so this order only matters
 		// for the exact-match lookup.
-		Action[] builders = new Action[4] { BuildEnemyEntries, BuildItemEntries, BuildValuableEntries, BuildCosmeticWorldObjectEntries };
+		Action[] builders = new Action[] { BuildEnemyEntries, BuildItemEntries, BuildValuableEntries, BuildCosmeticWorldObjectEntries };
 		foreach (Action builder in builders)
 		{
 			try
@@ -166,7 +166,7 @@ internal sealed class SectorCatalog
 				// one finds it.
 				bool isSnatcher = cleanedName == "Snatcher";
 				string displayName = isSnatcher ? "Pony" : cleanedName;
-				_entries.Add(new SectorSpawnEntry(SectorSpawnKind.Enemy, key, displayName, isSnatcher ? "Snatcher" : "Enemy profile", BuildSearchText(isSnatcher ? "Pony" : null, cleanedName, enemySetup.name, string.Join(" ", enemySetup.spawnObjects.Where(p => p != null).Select(p => p.PrefabName)), "enemy"), enemySetup, null, null));
+				_entries.Add(new SectorSpawnEntry(SectorSpawnKind.Enemy, key, displayName, isSnatcher ? "Snatcher" : "Enemy profile", BuildSearchText(isSnatcher ? "Pony" : null, cleanedName, enemySetup.name, string.Join(" ", enemySetup.spawnObjects.Where(p => p != null).Select(p => p.PrefabName)), "enemy"), enemySetup));
 			}
 		}
 	}
@@ -193,7 +193,7 @@ internal sealed class SectorCatalog
 				// appears, ignoring case. Later items with the same name, or items with a blank
 				// name, fall back to the cleaned asset name.
 				string label = string.IsNullOrWhiteSpace(candidate.itemName) || !usedNames.Add(candidate.itemName.Trim()) ? cleanedName : candidate.itemName.Trim();
-				_entries.Add(new SectorSpawnEntry(SectorSpawnKind.Item, key, label, cleanedName + " / " + candidate.itemType, BuildSearchText(cleanedName, candidate.itemName, candidate.name, candidate.prefab.PrefabName, candidate.description, candidate.itemType.ToString(), "item"), null, candidate, null));
+				_entries.Add(new SectorSpawnEntry(SectorSpawnKind.Item, key, label, cleanedName + " / " + candidate.itemType, BuildSearchText(cleanedName, candidate.itemName, candidate.name, candidate.prefab.PrefabName, candidate.description, candidate.itemType.ToString(), "item"), null, candidate));
 			}
 		}
 	}

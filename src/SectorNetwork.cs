@@ -30,7 +30,7 @@ internal static class SectorNetwork
 		}
 		// The payload is an array of the rarity as an int and the amount. Sending to All means
 		// the host receives its own grant too.
-		return PhotonNetwork.RaiseEvent(TaxTokenEventCode, new object[2] { (int)rarity, amount }, new RaiseEventOptions
+		return PhotonNetwork.RaiseEvent(TaxTokenEventCode, new object[] { (int)rarity, amount }, new RaiseEventOptions
 		{
 			Receivers = ReceiverGroup.All
 		}, SendOptions.SendReliable);
